@@ -588,7 +588,7 @@ namespace GarriRia
         {
             if (f.Issues.Any(i => i.Kind == IssueKind.InvalidChar || i.Kind == IssueKind.ControlChar || i.Kind == IssueKind.UnusualChar))
                 return true;
-            if (f.Max == Severity.Information && f.ShortText.IndexOf("Zeichen", StringComparison.OrdinalIgnoreCase) >= 0)
+            if (f.Max == Severity.Hinweis && f.ShortText.IndexOf("Zeichen", StringComparison.OrdinalIgnoreCase) >= 0)
                 return true;
             return false;
         }

@@ -107,13 +107,13 @@ namespace GarriRia {
       }
     }
 
-    public static string NewLogPath(string dir) {
+    public static string NewLogPath(string dir = null) {
       // The timestamp has one-second resolution. Two calls in the same second give the same path,
       // and the second run then appends to that log.
       return Path.Combine(dir ?? LogDir, "umbenennen-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".tsv");
     }
 
-    public static string LatestLog(string dir) {
+    public static string LatestLog(string dir = null) {
       dir = dir ?? LogDir;
       if (!Directory.Exists(dir)) return null;
       // Ordinal descending order puts the newest log first, because the yyyyMMdd-HHmmss stamp
