@@ -55,6 +55,9 @@ namespace GarriRia.Tests
             Assert.Contains(Texts.CliHelp, unknown.error);
             Assert.Equal(2, Run("--scan").code);
 
+            var help = Run("--help");
+            Assert.Equal((0, Texts.CliHelp), (help.code, help.output.Trim()));
+
             var version = Run("--version");
             Assert.Equal(0, version.code);
             Assert.Equal("GarriRia " + Texts.Version, version.output.Trim());

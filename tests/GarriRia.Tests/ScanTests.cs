@@ -31,6 +31,7 @@ namespace GarriRia.Tests
             Assert.Contains(Get("lang.txt").Issues, i => i.Kind == IssueKind.PathLen260);
             Assert.DoesNotContain(r.Findings, f => f.Name == "gut.txt");
 
+            Assert.True(Scanner.Scan(dir, new ScanOptions(), new CancellationToken(true), null).Cancelled);
             Assert.Throws<DirectoryNotFoundException>(() =>
                 Scanner.Scan(Path.Combine(dir, "fehlt"), new ScanOptions(), CancellationToken.None, null));
         }

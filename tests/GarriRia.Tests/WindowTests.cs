@@ -1,6 +1,7 @@
 /*
  * The main window under Xvfb: a folder typed into the path box and "Prüfen" clicked fill the list
- * through the window's own scan; any exception of the theme or the window fails the test.
+ * through the window's own scan; then a row's explanation, "Vorschläge markieren" (rows with a
+ * suggestion only) and the text filter. Any exception of the theme or the window fails the test.
  */
 using System;
 using System.IO;
@@ -25,11 +26,13 @@ namespace GarriRia.Tests
         }
 
         [Fact]
-        public void Scan_button_fills_the_list()
+        public void Scan_fills_the_list_for_filter_detail_and_marks()
         {
-            string dir = Folder.Make("CON.txt", "ende.");
+            string dir = Folder.Make("CON.txt", "ende.", "Foto.JPG", "foto.jpg");
             Exception? error = null;
             string[] rows = new string[0];
+            int filtered = 0, marked = 0;
+            string detail = "";
             var ui = new Thread(() =>
             {
                 var form = new MainForm();
@@ -48,6 +51,15 @@ namespace GarriRia.Tests
                     if (list.Items.Count == 0 && ++ticks < 200) return;
                     timer.Stop();
                     rows = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[3].Text).ToArray();
+
+                    list.Items[1].Selected = true;
+                    detail = Find<TextBox>(form, t => t.AccessibleName == "Erklärung").Text;
+                    Find<Button>(form, b => b.Text == "Vorschläge markieren").PerformClick();
+                    marked = list.CheckedItems.Count;
+
+                    var filter = Find<TextBox>(form, t => t.AccessibleName == "Filter");
+                    filter.Text = "foto";
+                    filtered = list.Items.Count;
                     form.Close();
                 };
                 Application.Run(form);
@@ -57,7 +69,11 @@ namespace GarriRia.Tests
             ui.Join();
 
             Assert.Null(error);
-            Assert.Equal(new[] { Lp.Join(dir, "CON.txt"), Lp.Join(dir, "ende.") }, rows);
+            Assert.Equal(new[] { "CON.txt", "ende.", "Foto.JPG", "foto.jpg" }.Select(n => Lp.Join(dir, n)), rows);
+            Assert.Contains("Der Name endet mit einem Punkt.", detail);
+            Assert.EndsWith("Vorschlag: ende", detail);
+            Assert.Equal(3, marked);
+            Assert.Equal(2, filtered);
         }
     }
 }
