@@ -4,7 +4,6 @@
  * every control to the system colours. BrandTypography sets the header title, and ActionIcons
  * puts small drawn glyphs on the scan and cancel buttons.
  */
-using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
