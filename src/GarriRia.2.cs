@@ -74,7 +74,7 @@ namespace GarriRia
         }
 
         public static ScanResult Scan(string root, ScanOptions o, CancellationToken ct,
-                                      Action<string, long> progress)
+                                      Action<string, long, int> progress)
         {
             var res = new ScanResult();
             root = NormalizeRoot(root);
@@ -136,7 +136,7 @@ namespace GarriRia
                 // von hinten einlegen, damit in alphabetischer Reihenfolge angezeigt wird
                 for (int i = unter.Count - 1; i >= 0; i--) stack.Push(unter[i]);
 
-                if (progress != null) progress(dir, res.Scanned);
+                if (progress != null) progress(dir, res.Scanned, res.Findings.Count);
             }
 
             if (res.Findings.Count > o.MaxFindings)

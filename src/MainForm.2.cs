@@ -37,6 +37,7 @@ namespace GarriRia
         private CancellationTokenSource cts;
         private long curCount;
         private volatile string curDir = "";
+        private volatile int curHits;
         private bool busy;
         private bool suppressCheck;
 
@@ -124,7 +125,7 @@ namespace GarriRia
             timer.Tick += (s, e) =>
             {
                 if (!busy) return;
-                int found = (last != null) ? last.Findings.Count : 0;
+                int found = curHits;
                 status.Text = "Geprüft: " + Interlocked.Read(ref curCount).ToString("N0") + " Dateien | Gefunden: " + found.ToString("N0") + " | " + ShortPath(curDir, 50);
             };
 
@@ -210,11 +211,11 @@ namespace GarriRia
             ScanOptions opts = Options();
             cts = new CancellationTokenSource();
             CancellationToken token = cts.Token;
-            busy = true; curCount = 0; curDir = "";
+            busy = true; curCount = 0; curDir = ""; curHits = 0;
             UpdateButtons(); timer.Start();
             list.Items.Clear(); detail.Text = ""; last = null;
 
-            Task.Run(() => Scanner.Scan(path, opts, token, (d, n) => { curDir = d; Interlocked.Exchange(ref curCount, n); }))
+            Task.Run(() => Scanner.Scan(path, opts, token, (d, n, hits) => { curDir = d; Interlocked.Exchange(ref curCount, n); curHits = hits; }))
                 .ContinueWith(t =>
                 {
                     BeginInvoke((Action)(() =>
@@ -283,7 +284,7 @@ namespace GarriRia
             Font font = list.Font;
             Color color = Theme.Text;
             if (e.ColumnIndex == 3) font = Theme.Mono;
-            if (e.ColumnIndex == 2) { font = new Font(Theme.Body, FontStyle.Bold); color = f != null ? StripeColor(f) : Theme.Text; }
+            if (e.ColumnIndex == 2) { font = Theme.BodyBold; color = f != null ? StripeColor(f) : Theme.Text; }
             if (e.ColumnIndex == 0 && f != null) color = StripeColor(f);
             var r = e.Bounds;
             if (e.ColumnIndex == 0) r = new Rectangle(r.X + 6, r.Y, r.Width - 6, r.Height);

@@ -52,6 +52,10 @@ namespace GarriRia
         /// </summary>
         private volatile string curDir = "";
         /// <summary>
+        /// Findings so far, written by the scan thread and read by the UI timer like curDir.
+        /// </summary>
+        private volatile int curHits;
+        /// <summary>
         /// busy drives UpdateButtons and F5 handling. suppressCheck lets code set or rebuild
         /// checkmarks without the ItemCheck veto interfering.
         /// </summary>
@@ -280,7 +284,7 @@ namespace GarriRia
             timer.Tick += (s, e) =>
             {
                 if (!busy) return;
-                int hits = last?.Findings.Count ?? 0;
+                int hits = curHits;
                 Theme.SetStatus(status, "Läuft: Geprüft " + Interlocked.Read(ref curCount).ToString("N0") + " Dateien · Gefunden " + hits.ToString("N0") + " · " + ShortPath(curDir, 50));
             };
 
@@ -417,7 +421,7 @@ namespace GarriRia
             // busy must be set before UpdateButtons, so the scan button is already disabled before
             // the task starts.
             busy = true;
-            curCount = 0; curDir = "";
+            curCount = 0; curDir = ""; curHits = 0;
             UpdateButtons();
             timer.Start();
             list.Items.Clear();
@@ -430,7 +434,7 @@ namespace GarriRia
 
             // The progress callback runs on the scan thread, so it only writes the shared fields;
             // the UI timer displays them.
-            Task.Run(() => Scanner.Scan(root, opt, token, (dir, n) => { curDir = dir; Interlocked.Exchange(ref curCount, n); }))
+            Task.Run(() => Scanner.Scan(root, opt, token, (dir, n, hits) => { curDir = dir; Interlocked.Exchange(ref curCount, n); curHits = hits; }))
                 .ContinueWith(t =>
                 {
                     // The continuation runs on a pool thread and may finish after the window has
@@ -544,7 +548,7 @@ namespace GarriRia
             if (e.ColumnIndex == 3) font = Theme.Mono; // Pfade
             // The length column is drawn bold in the row colour, and the path column uses the
             // monospace font.
-            if (e.ColumnIndex == 2) { font = new Font(Theme.Body, FontStyle.Bold); color = f != null ? StripeColor(f) : Theme.Text; }
+            if (e.ColumnIndex == 2) { font = Theme.BodyBold; color = f != null ? StripeColor(f) : Theme.Text; }
             if (e.ColumnIndex == 0 && f != null) color = StripeColor(f);
             var r = e.Bounds;
             // The first column's text is indented 6 pixels so it clears the colour strip.

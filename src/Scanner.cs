@@ -30,7 +30,7 @@ namespace GarriRia {
       return r;
     }
 
-    public static ScanResult Scan(string root, ScanOptions o, CancellationToken ct, Action<string, long> progress) {
+    public static ScanResult Scan(string root, ScanOptions o, CancellationToken ct, Action<string, long, int> progress) {
       ScanResult res = new ScanResult();
       root = NormalizeRoot(root);
       res.Root = root;
@@ -92,7 +92,7 @@ namespace GarriRia {
         // umgekehrt in den Stapel, damit die Reihenfolge der Ordnerliste bleibt
         for (int i = subdirs.Count - 1; i >= 0; i--) stack.Push(subdirs[i]);
 
-        if (progress != null) progress(dir, res.Scanned);
+        if (progress != null) progress(dir, res.Scanned, res.Findings.Count);
       }
 
       if (res.Findings.Count > o.MaxFindings) {

@@ -13,6 +13,7 @@ namespace GarriRia
     public static class Theme
     {
         public static readonly Font Body = new Font("Segoe UI", 9.5f);
+        public static readonly Font BodyBold = new Font(Body, FontStyle.Bold);
         public static readonly Font Heading = new Font("Segoe UI", 17f);
         public static readonly Font Subhead = new Font("Segoe UI", 9.75f);
         public static readonly Font Mono = new Font(FontFamily.GenericMonospace, 9.5f);
