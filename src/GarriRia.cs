@@ -532,7 +532,7 @@ namespace GarriRia
                     string note = null;
                     if (hatPfadfehler)
                     {
-                        string gekuerzt = NameRules.Shorten(basis, e.IsDirectory, dir, 250);
+                        string gekuerzt = NameRules.Shorten(basis, e.IsDirectory, dir, NameRules.TargetMax);
                         if (gekuerzt == null)
                             note = "Kürzen dieses Namens allein reicht nicht. Kürzen Sie Ordnernamen weiter oben"
                                  + " oder verschieben Sie den Eintrag in einen Ordner mit kürzerem Pfad.";
