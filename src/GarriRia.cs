@@ -39,10 +39,6 @@ namespace GarriRia
 
     public static class Texts
     {
-        /// <summary>
-        /// CliHelp spells out the same number as literal text, so a change here must be repeated
-        /// there.
-        /// </summary>
         public const string Version = "1.2.3";
 
         /// <summary>
@@ -85,7 +81,7 @@ namespace GarriRia
         /// check, 1 on an error, and 2 for wrong options.
         /// </summary>
         public const string CliHelp =
-            "GarriRia 1.2.3 - Pfadlängen und problematische Dateinamen finden\r\n\r\n" +
+            "GarriRia " + Version + " - Pfadlängen und problematische Dateinamen finden\r\n\r\n" +
             "Aufruf:\r\n" +
             "  GarriRia.exe                                   Oberfläche starten\r\n" +
             "  GarriRia.exe --scan <Ordner> [--csv <Datei>] [--hinweise]\r\n" +

@@ -63,7 +63,7 @@ namespace GarriRia
 
         public MainForm()
         {
-            Text = "GarriRia 1.2.3";
+            Text = "GarriRia " + Texts.Version;
             Font = Theme.Body;
             AutoScaleMode = AutoScaleMode.Font;
             MinimumSize = new Size(960, 620);
@@ -266,7 +266,7 @@ namespace GarriRia
 
             root.Controls.Add(bottom, 0, 4);
             // Fußzeile
-            footer.Text = "GarriRia 1.2.3  ·  RaldaZo-Ware  ·  nur nach Vorschau umbenennen";
+            footer.Text = "GarriRia " + Texts.Version + "  ·  RaldaZo-Ware  ·  nur nach Vorschau umbenennen";
             footer.Dock = DockStyle.Fill;
             footer.ForeColor = Theme.HighContrast ? SystemColors.WindowText : Theme.Muted;
             footer.Font = Theme.KpiLabel;
