@@ -284,8 +284,7 @@ namespace GarriRia
             timer.Tick += (s, e) =>
             {
                 if (!busy) return;
-                int hits = curHits;
-                Theme.SetStatus(status, "Läuft: Geprüft " + Interlocked.Read(ref curCount).ToString("N0") + " Dateien · Gefunden " + hits.ToString("N0") + " · " + ShortPath(curDir, 50));
+                Theme.SetStatus(status, "Läuft: Geprüft " + Interlocked.Read(ref curCount).ToString("N0") + " Dateien · Gefunden " + curHits.ToString("N0") + " · " + ShortPath(curDir, 50));
             };
 
             var tip = new ToolTip();
@@ -635,7 +634,7 @@ namespace GarriRia
             // Rows hidden by a filter have no ListViewItem, so only visible checked entries can be
             // renamed.
             var marked = list.CheckedItems.Cast<ListViewItem>().Select(i => i.Tag as Finding)
-                .Where(f => f != null && f.Suggested != null).Cast<Finding>().ToList();
+                .Where(f => f != null && f.Suggested != null).ToList();
             if (marked.Count == 0)
             {
                 MessageBox.Show(this, "Es ist nichts zum Umbenennen markiert. Nur Einträge mit Vorschlag lassen sich markieren.",
