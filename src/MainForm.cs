@@ -269,7 +269,7 @@ namespace GarriRia
             footer.Text = "GarriRia " + Texts.Version + "  ·  RaldaZo-Ware  ·  nur nach Vorschau umbenennen";
             footer.Dock = DockStyle.Fill;
             footer.ForeColor = Theme.HighContrast ? SystemColors.WindowText : Theme.Muted;
-            footer.Font = Theme.KpiLabel;
+            footer.Font = Theme.Small;
             footer.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             footer.BackColor = Color.Transparent;
             root.Controls.Add(footer, 0, 5);

@@ -17,7 +17,7 @@ namespace GarriRia
         public static readonly Font Heading = new Font("Segoe UI", 17f);
         public static readonly Font Subhead = new Font("Segoe UI", 9.75f);
         public static readonly Font Mono = new Font(FontFamily.GenericMonospace, 9.5f);
-        public static readonly Font KpiLabel = new Font("Segoe UI", 8.25f);
+        public static readonly Font Small = new Font("Segoe UI", 8.25f);
 
         public static readonly Color Surface = Color.FromArgb(30, 34, 41);
         public static readonly Color Surface2 = Color.FromArgb(39, 44, 53);
