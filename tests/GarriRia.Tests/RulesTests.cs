@@ -1,6 +1,6 @@
 /*
- * The rules the jobs rest on: NameRules, the rename log's escaping, the CSV cells and the order of
- * Summary.State.
+ * The rules that scanning, renaming and the export rest on: NameRules, the rename log's escaping,
+ * the CSV cells and the order of Summary.State.
  */
 using System.Collections.Generic;
 using Xunit;

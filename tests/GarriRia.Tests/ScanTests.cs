@@ -1,5 +1,5 @@
 /*
- * The scan job through Scanner.Scan on a real folder, and the Analyzer's length rules that the
+ * A scan through Scanner.Scan on a real folder, and the Analyzer's length rules that the
  * window's 255/260/400 boxes switch.
  */
 using System.IO;
