@@ -169,7 +169,7 @@ namespace GarriRia
         public static string ToDisplay(string p)
         {
             if (p.StartsWith(@"\\?\UNC\", StringComparison.OrdinalIgnoreCase)) return @"\\" + p.Substring(8);
-            if (p.StartsWith(Prefix, StringComparison.Ordinal)) return p.Substring(4);
+            if (p.StartsWith(Prefix, StringComparison.Ordinal)) return p.Substring(Prefix.Length);
             return p;
         }
 
